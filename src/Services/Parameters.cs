@@ -1,0 +1,49 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Text;
+using evrilix.ReportServer.ClientApi.Objects;
+
+namespace evrilix.ReportServer.ClientApi.Services
+{
+#pragma warning disable CS1591
+
+	internal static class Parameters
+	{
+		internal static string GetUrlParamsForReportParameters(IDictionary<string, object> parameters)
+		{
+			var sb = new StringBuilder(300);
+
+			foreach (var param in parameters)
+			{
+				// sb.ToString() is built on every pass just to test whether this is the first
+				// parameter.
+				sb.Append(string.IsNullOrEmpty(sb.ToString()) ? string.Empty : "&");
+				// Each name gets a "$" prefix and is URL-escaped; the first pair has no leading
+				// "&", so the result appends straight onto the preceding query text.
+				sb.AppendFormat("${0}=", Uri.EscapeDataString(param.Key));
+
+				if (param.Value is DateTime)
+				{ 
+					var value = (DateTime) param.Value;
+					// Dates are written in invariant "s" format, e.g. 2021-03-04T05:06:07; a null
+					// value makes the final ToString throw.
+					sb.Append(value.ToString("s", CultureInfo.InvariantCulture));
+				}
+				else if (param.Value is IEnumerable<string>)
+				{
+					// A string list becomes one escaped value joined by ';', e.g. ["a","b"] →
+					// a%3Bb.
+					sb.Append(Uri.EscapeDataString(string.Join(";", (IEnumerable<string>)param.Value)));
+				}
+				else
+				{
+					sb.Append(Uri.EscapeDataString(param.Value.ToString()));
+				}
+			}
+
+			return sb.ToString();
+		}
+	}
+}
