@@ -1,4 +1,5 @@
-using evrilix.ReportServer.ClientApi.Services.ManagementService;
+using System.Linq;
+using static evrilix.ReportServer.ClientApi.Services.ManagementService;
 using system = System.Threading.Tasks;
 
 namespace evrilix.ReportServer.ClientApi.Objects
@@ -9,5 +10,12 @@ namespace evrilix.ReportServer.ClientApi.Objects
         /// Same value as TemplateFolder.RootFolderId; changing one does not change the other.
         /// </summary>
         public const string RootFolderId = "85AB7DEF-09F1-49D5-84E2-97188294425A";
+
+        /// <summary>
+        /// Builds the folder and, recursively, its sub-folders from the server's tree.
+        /// </summary>
+        internal DatasourceFolder(FolderEntry entry) : base(entry.Id, entry.Name, entry.SubFolders.Select(f => new DatasourceFolder(f)).ToList())
+        {
+        }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Newtonsoft.Json;
 using evrilix.ReportServer.ClientApi.Services;
 
 namespace evrilix.ReportServer.ClientApi.Objects
@@ -30,6 +31,7 @@ namespace evrilix.ReportServer.ClientApi.Objects
 		/// Dynamically determines whether this parameter is currently visible. 
 		/// </summary>
 		/// <remarks>It is not suggested to override this value!</remarks>
+		[JsonProperty]
 		public bool IsVisible { get; internal set; }
 
 		/// <summary>

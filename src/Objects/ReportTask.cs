@@ -1,4 +1,4 @@
-using evrilix.ReportServer.ClientApi.Services.ReportTaskService;
+using static evrilix.ReportServer.ClientApi.Services.ReportTaskService;
 using System;
 using System.Globalization;
 using System.Collections.Generic;

@@ -106,6 +106,18 @@ namespace evrilix.ReportServer.ClientApi.Objects
         public string AttachmentFileName { get; set; }
     }
 
+    public class ReportTaskFileCopyAction : ReportTaskAction
+    {
+        internal const string ACTION_TYPE = "filecopy";
+
+        public ReportTaskFileCopyAction(ReportTask parentTask) : base(parentTask)
+        {
+        }
+
+
+        protected override string ActionType { get { return ACTION_TYPE; } }
+    }
+
     public class ReportTaskFtpUploadAction : ReportTaskAction
     {
         internal const string ACTION_TYPE = "ftpupload";

@@ -185,6 +185,17 @@ namespace evrilix.ReportServer.ClientApi.Objects
         public int DayInterval { get; set; }
     }
 
+    public class WeeklyTrigger : ReportTaskTimedTrigger
+    {
+        public WeeklyTrigger(ReportTask parentTask) : base(parentTask, TimeIntervalType.Weekly)
+        {
+        }
+
+        public WeeklyTrigger(ReportTaskTimedTrigger templateForTrigger) : base(templateForTrigger, TimeIntervalType.Weekly)
+        {
+        }
+    }
+
     public abstract class MonthlyTriggerBase : ReportTaskTimedTrigger
     {
         internal MonthlyTriggerBase(ReportTask parentTask) : base(parentTask, TimeIntervalType.Monthly)
@@ -195,6 +206,10 @@ namespace evrilix.ReportServer.ClientApi.Objects
         {
         }
 
+        /// <summary>
+        /// Serialized, so the server can tell the two monthly kinds apart when it sends them back.
+        /// </summary>
+        [JsonProperty]
         internal abstract bool EnableMonthlyDoW { get; }
 
         /// <summary>
@@ -214,6 +229,19 @@ namespace evrilix.ReportServer.ClientApi.Objects
         public bool OnDecember { get; set; }
     }
 
+    public class MonthlyDaysTrigger : MonthlyTriggerBase
+    {
+        public MonthlyDaysTrigger(ReportTask parentTask) : base(parentTask)
+        {
+        }
+
+        public MonthlyDaysTrigger(ReportTaskTimedTrigger templateForTrigger) : base(templateForTrigger)
+        {
+        }
+
+        internal override bool EnableMonthlyDoW { get { return false; } }
+    }
+
     public class MonthlyWeeksAndWeekDaysTrigger : MonthlyTriggerBase
     {
         public MonthlyWeeksAndWeekDaysTrigger(ReportTask parentTask) : base(parentTask)
@@ -224,7 +252,7 @@ namespace evrilix.ReportServer.ClientApi.Objects
         {
         }
 
-        internal override bool EnableMonthlyDoW { get { return false; } }
+        internal override bool EnableMonthlyDoW { get { return true; } }
 
         public bool FirstWeek { get; set; }
         public bool SecondWeek { get; set; }
@@ -249,5 +277,16 @@ namespace evrilix.ReportServer.ClientApi.Objects
         public bool OnSaturdays { get; set; }
         [JsonProperty("MonthlyDoW_OnSunday")]
         public bool OnSundays { get; set; }
+    }
+
+    public class QuarterlyTrigger : ReportTaskTimedTrigger
+    {
+        public QuarterlyTrigger(ReportTask parentTask) : base(parentTask, TimeIntervalType.Quarterly)
+        {
+        }
+
+        public QuarterlyTrigger(ReportTaskTimedTrigger templateForTrigger) : base(templateForTrigger, TimeIntervalType.Quarterly)
+        {
+        }
     }
 }

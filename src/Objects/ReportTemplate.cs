@@ -1,4 +1,4 @@
-using evrilix.ReportServer.ClientApi.Services.ReportTemplateService;
+using static evrilix.ReportServer.ClientApi.Services.ReportTemplateService;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -292,7 +292,7 @@ namespace evrilix.ReportServer.ClientApi.Objects
                 {
                     // Stops renewals before the session is closed.
                     _keepAliveTimer.Dispose();
-                    System.Threading.Tasks.Task.Run(() => CloseRepositorySession());
+                    System.Threading.Tasks.Task.Run(() => _client.Repository.CloseRepositorySession(_repositorySessionId));
                 }
 
                 disposedValue = true;

@@ -1,4 +1,4 @@
-using evrilix.ReportServer.ClientApi.Services.RepositoryService;
+using static evrilix.ReportServer.ClientApi.Services.RepositoryService;
 using System;
 using System.Globalization;
 using System.IO;

@@ -1,4 +1,4 @@
-using evrilix.ReportServer.ClientApi.Services.UserGroupService;
+using static evrilix.ReportServer.ClientApi.Services.UserGroupService;
 
 namespace evrilix.ReportServer.ClientApi.Objects
 {

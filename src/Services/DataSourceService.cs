@@ -14,7 +14,7 @@ namespace evrilix.ReportServer.ClientApi.Services
 	/// Provides access to the API functions regarding data sources management
 	/// </summary>
 	/// <remarks>All functions require a valid session. See the functions on the Objects of <see cref="IReportServerClient.Sessions"/> for account management.</remarks>
-	public interface IDataSourceService
+	public partial interface IDataSourceService
 	{
 		/// <summary>
 		/// Returns a list of all data sources
@@ -31,13 +31,10 @@ namespace evrilix.ReportServer.ClientApi.Services
 	#region Internal (i.e. hidden) Members
 #pragma warning disable CS1591
 
-	internal interface IDataSourceServiceInternal : IDataSourceService
+	internal partial interface IDataSourceServiceInternal : IDataSourceService
 	{
 		Task<bool> DataSourceExistsAsync(string dataSourceId);
-		Task CreateDataSourceAsync(DataSource dataSource);
-		Task UpdateDataSourceAsync(DataSource dataSource);
 		Task DeleteAsync(string dataSourceId, bool ignoreRemainingReferences);
-		Task SetConfigurationAsync(DataSource dataSource, DataSourceConfiguration configuration);
 	}
 
 	internal class DataSourceService : IDataSourceServiceInternal
@@ -49,9 +46,45 @@ namespace evrilix.ReportServer.ClientApi.Services
 
 		private readonly IReportServerClientInternal _client;
 
-		public async Task<IEnumerable<DataSource>> GetAllDataSourcesAsync()
+		ICustomOperationService _customOperations;
+
+		public void AddCustomOperations(ICustomOperationService customOperationsService)
 		{
-			var response = await _client.CreateRequest(HttpMethod.Get, $"api/v1/datasources").RequireJsonResponse().SendAsync();
+			_customOperations = customOperationsService;
+		}
+
+		public DataSource NewDataSource(DataSourceTypes dataSourceType)
+		{
+			return new DataSource(_client, dataSourceType);
+		}
+
+		public async Task<DataSource> GetByIdAsync(string dataSourceId)
+		{
+			var response = await _client.CreateRequest(HttpMethod.Get, $"api/v1/datasource/{Uri.EscapeDataString(dataSourceId)}").RequireJsonResponse().SendAsync();
+			await ApiErrorHelper.ThrowForHttpErrorAsync(response);
+
+			var entry = await response.DeserializeTo<DataSourceEntry>();
+			return new DataSource(_client, entry.DataSourceType).InitPropertiesWithDTO(entry);
+		}
+
+		public Task<IEnumerable<DataSource>> GetAllAsync(string parentFolder = null)
+		{
+			return GetDataSourcesAsync(string.IsNullOrEmpty(parentFolder) ? null : "folder=" + Uri.EscapeDataString(parentFolder));
+		}
+
+		public Task<IEnumerable<DataSource>> SearchAsync(string[] keywords)
+		{
+			return GetDataSourcesAsync("query=" + Uri.EscapeDataString(string.Join(" ", keywords)));
+		}
+
+		public Task<IEnumerable<DataSource>> GetAllDataSourcesAsync()
+		{
+			return GetDataSourcesAsync(null);
+		}
+
+		private async Task<IEnumerable<DataSource>> GetDataSourcesAsync(string query)
+		{
+			var response = await _client.CreateRequest(HttpMethod.Get, $"api/v1/datasources", query).RequireJsonResponse().SendAsync();
 			await ApiErrorHelper.ThrowForHttpErrorAsync(response);
 
 			var entries = await response.DeserializeTo<List<DataSourceEntry>>();
@@ -152,6 +185,10 @@ namespace evrilix.ReportServer.ClientApi.Services
 			public string ModifiedOnUTC { get; set; }
 			public string ParentFolderId { get; set; }
 			public string ConnectionId { get; set; }
+			/// <summary>
+			/// Only set in a template's list of data sources: whether the template selects it.
+			/// </summary>
+			public bool IsSelected { get; set; }
 		}
 	}
 	#endregion

@@ -13,7 +13,7 @@ namespace evrilix.ReportServer.ClientApi.Services
 	/// <summary>
 	/// Provides access to the API functions regarding access profile management
 	/// </summary>
-	public interface IExportProfileService
+	public partial interface IExportProfileService
 	{
 		/// <summary>
 		/// Returns the available built-in and user-defined export profiles. User-defined export profiles are both, available over evrilix Report Server and directly via the List & Label API.
@@ -69,6 +69,16 @@ namespace evrilix.ReportServer.ClientApi.Services
 
 			// Print profiles share the Id and Name shape of export profiles and add no fields.
 			return entries.Select(i => new PrintOnServerProfile(i));
+		}
+
+		public Task<IEnumerable<ExportProfile>> GetAllForExportAsync()
+		{
+			return GetExportProfilesAsync();
+		}
+
+		public Task<IEnumerable<PrintOnServerProfile>> GetAllForPrintOnServerAsync()
+		{
+			return GetPrintProfilesAsync();
 		}
 
 		public void AddCustomOperations(ICustomOperationService customOperationsService)

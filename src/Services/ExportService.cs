@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Net.Http;
 using System.Threading.Tasks;
@@ -11,7 +12,7 @@ namespace evrilix.ReportServer.ClientApi.Services
 	/// Provides access to the API functions except session handling (<see cref="IReportServerClient.Sessions"/>)
 	/// </summary>
 	/// <remarks>All functions require a valid session. See the functions on the Objects of <see cref="IReportServerClient.Sessions"/> for account management.</remarks>
-	public interface IExportService
+	public partial interface IExportService
 	{
 		/// <summary>
 		/// Prepares an export by providing an instance of <see cref="PreparedReport"/>. Call <see cref="PreparedReport.ExportAsync"/> or <see cref="PreparedReport.PrintOnServerAsync"/> to execute the export.
@@ -35,11 +36,8 @@ namespace evrilix.ReportServer.ClientApi.Services
 	/// Operations reached through PreparedReport, which passes itself so the request reads its
 	/// current settings.
 	/// </summary>
-	internal interface IExportServiceInternal : IExportService
+	internal partial interface IExportServiceInternal : IExportService
 	{
-		Task<ExportResult> ExportAsync(PreparedReport preparedReport);
-		Task PrintOnServerAsync(PreparedReport preparedReport);
-		Task<IEnumerable<ReportDataParameter>> GetReportParametersAsync(PreparedReport preparedReport);
 	}
 
 	internal partial class ExportService : IExportServiceInternal
@@ -56,6 +54,27 @@ namespace evrilix.ReportServer.ClientApi.Services
 			// No request is sent here; the server is contacted only when the prepared report is
 			// exported, printed or queried.
 			return new PreparedReport(_client, reportTemplate.Id);
+		}
+
+		public PreparedReport PrepareExport(string reportTemplateId, string exportProfileId = null)
+		{
+			return new PreparedReport(_client, reportTemplateId, exportProfileId);
+		}
+
+		public async Task<IEnumerable<Choice>> GetChoicesOfParameterAsync(string templateID, string parameterGuid, string parent, string parentParent = null)
+		{
+			string query = "parent=" + Uri.EscapeDataString(parent ?? string.Empty);
+			if (parentParent != null)
+				query += "&parentParent=" + Uri.EscapeDataString(parentParent);
+
+			var response = await _client.CreateRequest(
+				HttpMethod.Get,
+				$"api/v1/template/{Uri.EscapeDataString(templateID)}/parameters/{Uri.EscapeDataString(parameterGuid)}/choices", query)
+				.RequireJsonResponse().SendAsync();
+
+			await ApiErrorHelper.ThrowForHttpErrorAsync(response);
+
+			return await response.DeserializeTo<List<Choice>>();
 		}
 
 		public async Task<ExportResult> ExportAsync(PreparedReport preparedReport)

@@ -7,7 +7,7 @@ namespace evrilix.ReportServer.ClientApi.Services
     /// <summary>
     /// The IDataSourceService interface.
     /// </summary>
-    public interface IDataSourceService
+    public partial interface IDataSourceService
     {
         /// <summary>
         /// Creates a Datasource

@@ -6,7 +6,7 @@ namespace evrilix.ReportServer.ClientApi.Services
     /// <summary>
     /// Interface IDataSourceServiceInternal
     /// </summary>
-    internal interface IDataSourceServiceInternal: IDataSourceService
+    internal partial interface IDataSourceServiceInternal: IDataSourceService
     {
         /// <summary>
         /// Updates the data source asynchronous.

@@ -7,7 +7,7 @@ namespace evrilix.ReportServer.ClientApi.Services
     /// <summary>
     /// The IExportProfilesService interface.
     /// </summary>
-    public interface IExportProfileService
+    public partial interface IExportProfileService
     {
         /// <summary>
         /// Gets all asynchronous.

@@ -7,7 +7,7 @@ namespace evrilix.ReportServer.ClientApi.Services
     /// <summary>
     /// The IExportService interface.
     /// </summary>
-    public interface IExportService
+    public partial interface IExportService
     {
         /// <summary>
         /// Prepare an export

@@ -7,7 +7,7 @@ namespace evrilix.ReportServer.ClientApi.Services
     /// <summary>
     /// IExportServiceInternal Interface
     /// </summary>
-    internal interface IExportServiceInternal : IExportService
+    internal partial interface IExportServiceInternal : IExportService
     {
         /// <summary>
         /// Finally exports the preparedDatasourceReport asynchronous.

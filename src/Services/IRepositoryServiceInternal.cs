@@ -8,7 +8,7 @@ namespace evrilix.ReportServer.ClientApi.Services
     /// <summary>
     /// The IRepositoryServiceInternal interface.
     /// </summary>
-    internal interface IRepositoryServiceInternal : IRepositoryService
+    internal partial interface IRepositoryServiceInternal : IRepositoryService
     {
         /// <summary>
         /// Opens the repository session asynchronous.

@@ -7,7 +7,7 @@ namespace evrilix.ReportServer.ClientApi.Services
     /// <summary>
     /// Interface IUserGroupServiceInternal
     /// </summary>
-    internal interface IUserGroupServiceInternal
+    internal partial interface IUserGroupServiceInternal
     {
         /// <summary>
         /// Gets the assigned user groups of data source asynchronous.

@@ -17,12 +17,9 @@ namespace evrilix.ReportServer.ClientApi.Services
 
 			foreach (var param in parameters)
 			{
-				// sb.ToString() is built on every pass just to test whether this is the first
-				// parameter.
-				sb.Append(string.IsNullOrEmpty(sb.ToString()) ? string.Empty : "&");
-				// Each name gets a "$" prefix and is URL-escaped; the first pair has no leading
-				// "&", so the result appends straight onto the preceding query text.
-				sb.AppendFormat("${0}=", Uri.EscapeDataString(param.Key));
+				// Every pair, the first included, starts with "&", so the result can be appended
+				// to a preceding query text. Each name gets a "$" prefix and is URL-escaped.
+				sb.AppendFormat("&${0}=", Uri.EscapeDataString(param.Key));
 
 				if (param.Value is DateTime)
 				{ 

@@ -32,15 +32,8 @@ namespace evrilix.ReportServer.ClientApi.Services
 	/// Per-session item operations; each takes the session id returned by
 	/// OpenRepositorySessionAsync.
 	/// </summary>
-	internal interface IRepositoryServiceInternal
+	internal partial interface IRepositoryServiceInternal
 	{
-		Task<IEnumerable<TemplateRepositoryItem>> GetAllItemsAsync(RepositorySession repositorySession);
-		Task<Stream> GetItemContentStreamAsync(string repositorySessionId, string itemId);
-		Task CreateOrUpdateItemAsync(string repositorySessionId, TemplateRepositoryItem item, byte[] content);
-		Task CommitChangesAsync(string repositorySessionId);
-		Task DeleteItemAsync(string repositorySessionId, string itemId);
-		Task CloseRepositorySession(string repositorySessionId);
-		Task RenewSessionLifetimeAsync(string repositorySessionId);
 	}
 	
 	internal class RepositoryService : IRepositoryService, IRepositoryServiceInternal

@@ -10,17 +10,8 @@ namespace evrilix.ReportServer.ClientApi.Services
 	#region Internal (i.e. hidden) Members
 #pragma warning disable CS1591
 
-	internal interface IUserGroupServiceInternal
+	internal partial interface IUserGroupServiceInternal
 	{
-		/// <summary>
-		/// Returns every group the caller can assign, each flagged with whether it is currently
-		/// assigned.
-		/// </summary>
-		Task<IEnumerable<SelectableItem<UserGroup>>> GetAssignedUserGroupsOfTemplateAsync(string templateId);
-		Task SetAssignedUserGroupsOfTemplateAsync(string templateId, IEnumerable<UserGroup> groups);
-
-		Task<IEnumerable<SelectableItem<UserGroup>>> GetAssignedUserGroupsOfDataSourceAsync(string dataSourceId);
-		Task SetAssignedUserGroupsOfDataSourceAsync(string dataSourceId, IEnumerable<UserGroup> groups);
 	}
 
 	internal class UserGroupService : IUserGroupServiceInternal
