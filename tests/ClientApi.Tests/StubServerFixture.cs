@@ -1,6 +1,7 @@
 using System.Net.Http.Headers;
 using System.Text;
 using evrilix.ReportServer.ClientApi;
+using evrilix.ReportServer.ClientApi.Objects;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
 using ReportServerStub;
@@ -45,4 +46,26 @@ public class StubServerFixture : IAsyncLifetime
 
     public Task<ReportServerClient> ConnectAsync(string user = Admin, string password = AdminPassword) =>
         ReportServerClient.ConnectAsync(Uri, new BasicAuthenticator(user, password));
+}
+
+/// <summary>Steps that several tests take through the public API.</summary>
+public static class ClientSteps
+{
+    public static async Task<ReportTemplate> CreateTemplateAsync(this IReportServerClient client, string name, string description = null, string folder = null)
+    {
+        var template = client.ReportTemplates.NewTemplate(ReportProjectType.List);
+        template.Name = name;
+        template.Description = description;
+        template.ParentFolderId = folder ?? template.ParentFolderId;
+        await template.CreateOrUpdateAsync();
+        return template;
+    }
+
+    /// <summary>Commits a root project item that declares the given report parameters (JSON array).</summary>
+    public static async Task DeclareParametersAsync(this ReportTemplate template, string parametersJson)
+    {
+        using var session = await template.OpenRepositorySessionAsync();
+        await session.NewItem(session.RootProjectItemId, "Project").SavePropertiesAndContentAsync(Encoding.UTF8.GetBytes(parametersJson));
+        await session.CommitChangesAsync();
+    }
 }
