@@ -22,7 +22,9 @@ namespace evrilix.ReportServer.ClientApi
         private readonly ManagementService _management;
         private readonly ExportProfileService _exportProfiles;
         private readonly RepositoryService _repository;
-        private readonly JsonSerializerSettings _jsonSerializerSettings = new JsonSerializerSettings();
+        // Replace, so that populating an object from the server's answer replaces its lists
+        // (e.g. a webhook action's headers) instead of appending to them.
+        private readonly JsonSerializerSettings _jsonSerializerSettings = new JsonSerializerSettings { ObjectCreationHandling = ObjectCreationHandling.Replace };
         private HashSet<UserRights> _userRights = new HashSet<UserRights>();
 
         internal HttpClient HttpClient { get; }

@@ -48,7 +48,7 @@ public static class ManagementEndpoints
             var form = await c.Request.ReadFormAsync();
             var request = JObject.Parse(form["request"]);
             using var reader = new StreamReader(form.Files["file"].OpenReadStream());
-            var backup = JsonConvert.DeserializeObject<Backup>(await reader.ReadToEndAsync(), new JsonSerializerSettings { DateParseHandling = DateParseHandling.None });
+            var backup = ParseJson<Backup>(await reader.ReadToEndAsync());
             if (backup.PasswordHash != Hash((string)request["Password"]))
                 return Results.BadRequest("The password does not match the backup's password.");
 

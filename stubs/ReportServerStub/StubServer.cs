@@ -78,8 +78,12 @@ public static class StubServer
     {
         using var reader = new StreamReader(request.Body);
         string text = await reader.ReadToEndAsync();
-        return JsonConvert.DeserializeObject<JToken>(text, new JsonSerializerSettings { DateParseHandling = DateParseHandling.None });
+        return ParseJson<JToken>(text);
     }
+
+    /// <summary>Parses JSON leaving dates as the strings they were sent as.</summary>
+    public static T ParseJson<T>(string json) =>
+        JsonConvert.DeserializeObject<T>(json, new JsonSerializerSettings { DateParseHandling = DateParseHandling.None });
 
     /// <summary>Report parameter values of the query: each "$name=value" pair.</summary>
     public static Dictionary<string, string> QueryParameters(HttpRequest request) =>
@@ -168,7 +172,7 @@ public class Store
     /// <summary>The report parameters that the committed root project item declares.</summary>
     public JArray DeclaredParameters(TemplateRecord template) =>
         template.Items.TryGetValue(RootProjectItemId, out var root) && root.Content != null
-            ? JArray.Parse(Encoding.UTF8.GetString(root.Content))
+            ? StubServer.ParseJson<JArray>(Encoding.UTF8.GetString(root.Content))
             : new JArray();
 
     /// <summary>The template's entry as the client reads it.</summary>
