@@ -9,13 +9,7 @@ public static class DataSourceEndpoints
     public static void Map(WebApplication app, Store store)
     {
         app.MapGet("api/v1/datasources", (string query, string folder) =>
-        {
-            var keywords = (query ?? "").Split(' ', StringSplitOptions.RemoveEmptyEntries);
-            return Json(store.DataSources.Values.Select(d => d.Entry)
-                .Where(e => folder == null || string.Equals((string)e["ParentFolderId"], folder, StringComparison.OrdinalIgnoreCase))
-                .Where(e => keywords.All(k => ((string)e["Name"] ?? "").Contains(k, StringComparison.OrdinalIgnoreCase)
-                    || ((string)e["Description"] ?? "").Contains(k, StringComparison.OrdinalIgnoreCase))));
-        });
+            Json(store.DataSources.Values.Select(d => d.Entry).Where(e => Matches(e, query, folder))));
 
         app.MapGet("api/v1/datasource/{id}", (string id) =>
             store.DataSources.TryGetValue(id, out var d) ? Json(d.Entry) : Results.NotFound());

@@ -72,6 +72,16 @@ public static class StubServer
     public static string Now() => DateTime.UtcNow.ToString("s", CultureInfo.InvariantCulture);
     public static string NewId(string id) => string.IsNullOrEmpty(id) || id == NullGuid ? Guid.NewGuid().ToString() : id;
 
+    /// <summary>
+    /// Whether the entry lies in the folder, when one is given, and holds every keyword of the
+    /// query (separated by spaces) in its name or description, in any case.
+    /// </summary>
+    public static bool Matches(JObject entry, string query, string folder) =>
+        (folder == null || string.Equals((string)entry["ParentFolderId"], folder, StringComparison.OrdinalIgnoreCase))
+        && (query ?? "").Split(' ', StringSplitOptions.RemoveEmptyEntries).All(k =>
+            ((string)entry["Name"] ?? "").Contains(k, StringComparison.OrdinalIgnoreCase)
+            || ((string)entry["Description"] ?? "").Contains(k, StringComparison.OrdinalIgnoreCase));
+
     public static IResult Json(object value) => Results.Content(JsonConvert.SerializeObject(value), "application/json");
 
     public static async Task<JToken> ReadJson(HttpRequest request)

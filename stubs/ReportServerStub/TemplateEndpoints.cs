@@ -10,14 +10,7 @@ public static class TemplateEndpoints
     public static void Map(WebApplication app, Store store)
     {
         app.MapGet("api/v1/templates", (string query, string folder) =>
-        {
-            var keywords = (query ?? "").Split(' ', StringSplitOptions.RemoveEmptyEntries);
-            return Json(store.Templates.Values
-                .Where(t => folder == null || string.Equals((string)t.Entry["ParentFolderId"], folder, StringComparison.OrdinalIgnoreCase))
-                .Where(t => keywords.All(k => ((string)t.Entry["Name"] ?? "").Contains(k, StringComparison.OrdinalIgnoreCase)
-                    || ((string)t.Entry["Description"] ?? "").Contains(k, StringComparison.OrdinalIgnoreCase)))
-                .Select(store.TemplateEntry));
-        });
+            Json(store.Templates.Values.Where(t => Matches(t.Entry, query, folder)).Select(store.TemplateEntry)));
 
         app.MapGet("api/v1/templates/recentlyused", (int? maxResults, int? maxDays) =>
         {
