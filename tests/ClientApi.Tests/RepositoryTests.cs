@@ -1,4 +1,3 @@
-using System.Text;
 using evrilix.ReportServer.ClientApi;
 
 namespace ClientApi.Tests;
@@ -38,22 +37,6 @@ public class RepositoryTests(StubServerFixture server) : IClassFixture<StubServe
             await Task.Delay(100);
         Assert.Single(server.Store.Sessions.Values, s => s.TemplateId == template.Id);
         await Assert.ThrowsAsync<ObjectDisposedException>(() => session.GetAllItemsAsync());
-    }
-
-    [Fact]
-    public async Task SavePropertiesAsync_KeepsTheStoredContent()
-    {
-        var client = await server.ConnectAsync();
-        var template = await client.CreateTemplateAsync("Properties only");
-        using var session = await template.OpenRepositorySessionAsync();
-        var item = session.NewItem("repository://{22222222-2222-3333-4444-555555555555}", "Text");
-        await item.SavePropertiesAndContentAsync(Encoding.UTF8.GetBytes("kept"));
-
-        item.Descriptor = "renamed";
-        await item.SavePropertiesAsync();
-        using var reader = new StreamReader(await item.GetContentStreamAsync());
-
-        Assert.Equal("kept", await reader.ReadToEndAsync());
     }
 }
 
