@@ -166,7 +166,7 @@ public class Store
     public string OutputFolder { get; }
     public List<JObject> Messages { get; }
     public Dictionary<string, TemplateRecord> Templates { get; } = new(StringComparer.OrdinalIgnoreCase);
-    public Dictionary<string, RepositorySessionRecord> Sessions { get; } = new();
+    public System.Collections.Concurrent.ConcurrentDictionary<string, RepositorySessionRecord> Sessions { get; } = new();
     public Dictionary<string, DataSourceRecord> DataSources { get; } = new(StringComparer.OrdinalIgnoreCase);
     public Dictionary<string, TaskRecord> Tasks { get; } = new(StringComparer.OrdinalIgnoreCase);
     public List<(string TemplateId, DateTime UsedUtc)> RecentlyUsed { get; } = new();

@@ -157,7 +157,7 @@ public static class TemplateEndpoints
         });
 
         app.MapPost("api/v1/repository/{sid}/close", (string sid) =>
-            Session(sid) != null && store.Sessions.Remove(sid) ? Results.Ok() : Results.StatusCode(410));
+            Session(sid) != null && store.Sessions.TryRemove(sid, out _) ? Results.Ok() : Results.StatusCode(410));
 
         app.MapPost("api/v1/repository/{sid}/keepalive", (string sid) =>
         {
