@@ -24,7 +24,8 @@ public static class TaskEndpoints
                 task = store.Tasks[id] = new TaskRecord { Entry = new JObject { ["Id"] = id, ["CreatedOnUtc"] = Now(), ["Owner"] = UserName(c) } };
             }
             foreach (var field in new[] { "Name", "ReportTemplateId", "ExportProfileId", "ReportParameters", "DisableReportCache", "SkipPrintOnServerWhenReportIsEmpty" })
-                task.Entry[field] = entry[field];
+                if (field != "ReportParameters" || entry[field] is JArray)   // null: the parameters were never set, the stored ones stay
+                    task.Entry[field] = entry[field];
             task.Entry["ModifiedOnUtc"] = Now();
             task.Entry["ModifiedBy"] = UserName(c);
             return Json(task.Entry);
@@ -111,7 +112,7 @@ public static class TaskEndpoints
         return Fail(c, 520, "ERR_TASK_FAILED", errorCode + "\n" + message);
     }
 
-    /// <summary>Triggers and actions: stored as the JSON the client sends plus a new Id.</summary>
+    /// <summary>Triggers and actions: stored as the JSON the client sends, with a new Id unless it names a stored part.</summary>
     private static void MapParts(WebApplication app, Store store, string name, Func<TaskRecord, List<JObject>> parts)
     {
         app.MapGet($"api/v1/tasks/{{id}}/{name}", (string id) =>
@@ -122,8 +123,15 @@ public static class TaskEndpoints
             if (!store.Tasks.TryGetValue(id, out var task))
                 return Results.NotFound();
             var part = (JObject)await ReadJson(c.Request);
-            part["Id"] = Guid.NewGuid().ToString();
-            parts(task).Add(part);
+            // A copy turned into another kind keeps the Id of the part it replaces.
+            int index = parts(task).FindIndex(p => (string)p["Id"] == (string)part["Id"]);
+            if (index < 0)
+            {
+                part["Id"] = Guid.NewGuid().ToString();
+                parts(task).Add(part);
+            }
+            else
+                parts(task)[index] = part;
             return Json(part);
         });
 

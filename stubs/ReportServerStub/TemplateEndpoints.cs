@@ -153,6 +153,8 @@ public static class TemplateEndpoints
             if (!store.Templates.TryGetValue(s.TemplateId, out var template))
                 return Results.NotFound();
             template.Items = s.Items.ToDictionary(i => i.Key, i => i.Value.Copy());
+            foreach (var key in store.ExportCache.Keys.Where(k => k.StartsWith(s.TemplateId + "|", StringComparison.OrdinalIgnoreCase)).ToList())
+                store.ExportCache.Remove(key);
             return Results.Ok();
         });
 
