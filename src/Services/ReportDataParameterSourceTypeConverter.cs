@@ -1,5 +1,5 @@
 using System;
-using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
 using evrilix.ReportServer.ClientApi.Objects;
 
 namespace evrilix.ReportServer.ClientApi.Services
@@ -8,24 +8,11 @@ namespace evrilix.ReportServer.ClientApi.Services
 	/// Reads <see cref="ReportDataParameterSourceType"/> from its name (in any case) or its number,
 	/// and writes its name.
 	/// </summary>
-	internal class ReportDataParameterSourceTypeConverter : JsonConverter
+	internal class ReportDataParameterSourceTypeConverter : StringEnumConverter
 	{
 		public override bool CanConvert(Type objectType)
 		{
 			return objectType == typeof(ReportDataParameterSourceType);
-		}
-
-		public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
-		{
-			if (reader.TokenType == JsonToken.Integer)
-				return (ReportDataParameterSourceType)Convert.ToInt32(reader.Value);
-
-			return (ReportDataParameterSourceType)Enum.Parse(typeof(ReportDataParameterSourceType), reader.Value.ToString(), true);
-		}
-
-		public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
-		{
-			writer.WriteValue(value.ToString());
 		}
 	}
 }
