@@ -36,7 +36,7 @@ public static class ExportEndpoints
 
             var values = QueryParameters(c.Request);
             bool zip = getAsZipArchive == true;
-            string cacheKey = $"{id}|{profile["Id"]}|{zip}|{template.Entry["ModifiedOnUtc"]}|" + string.Join("&", values.OrderBy(v => v.Key).Select(v => v.Key + "=" + v.Value));
+            string cacheKey = $"{id}|{profile["Id"]}|{zip}|" + string.Join("&", values.OrderBy(v => v.Key).Select(v => v.Key + "=" + v.Value));
             bool fromCache = disablecaching != true && store.ExportCache.ContainsKey(cacheKey);
             if (!fromCache)
             {

@@ -176,6 +176,13 @@ public class Store
     public JObject ExportProfile(string id) => Seed["ExportProfiles"].Cast<JObject>().FirstOrDefault(p => string.Equals((string)p["Id"], id, StringComparison.OrdinalIgnoreCase));
     public JObject PrintProfile(string id) => Seed["PrintProfiles"].Cast<JObject>().FirstOrDefault(p => string.Equals((string)p["Id"], id, StringComparison.OrdinalIgnoreCase));
 
+    /// <summary>Forgets a template's cached exports once its fields or its committed content change.</summary>
+    public void DropCachedExports(string templateId)
+    {
+        foreach (var key in ExportCache.Keys.Where(k => k.StartsWith(templateId + "|", StringComparison.OrdinalIgnoreCase)).ToList())
+            ExportCache.Remove(key);
+    }
+
     public void AddMessage(string type, string title, string content) =>
         Messages.Add(new JObject { ["Title"] = title, ["Content"] = content, ["Type"] = type });
 

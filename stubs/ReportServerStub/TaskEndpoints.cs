@@ -23,9 +23,11 @@ public static class TaskEndpoints
                 id = NewId(id);
                 task = store.Tasks[id] = new TaskRecord { Entry = new JObject { ["Id"] = id, ["CreatedOnUtc"] = Now(), ["Owner"] = UserName(c) } };
             }
-            foreach (var field in new[] { "Name", "ReportTemplateId", "ExportProfileId", "ReportParameters", "DisableReportCache", "SkipPrintOnServerWhenReportIsEmpty" })
-                if (field != "ReportParameters" || entry[field] is JArray)   // null: the parameters were never set, the stored ones stay
-                    task.Entry[field] = entry[field];
+            foreach (var field in new[] { "Name", "ReportTemplateId", "ExportProfileId", "DisableReportCache", "SkipPrintOnServerWhenReportIsEmpty" })
+                task.Entry[field] = entry[field];
+            // Null means the parameters were never set: the stored ones stay.
+            if (entry["ReportParameters"] is JArray parameters)
+                task.Entry["ReportParameters"] = parameters;
             task.Entry["ModifiedOnUtc"] = Now();
             task.Entry["ModifiedBy"] = UserName(c);
             return Json(task.Entry);

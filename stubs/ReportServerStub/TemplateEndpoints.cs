@@ -45,11 +45,15 @@ public static class TemplateEndpoints
                 template.Entry[field] = entry[field];
             template.Entry["ModifiedOnUtc"] = Now();
             template.Entry["ModifiedBy"] = UserName(c);
+            store.DropCachedExports(id);
             return Json(store.TemplateEntry(template));
         });
 
         app.MapDelete("api/v1/templates/{id}", (string id) =>
-            store.Templates.Remove(id) ? Results.Ok() : Results.NotFound());
+        {
+            store.DropCachedExports(id);
+            return store.Templates.Remove(id) ? Results.Ok() : Results.NotFound();
+        });
 
         app.MapGet("api/v1/templates/{id}/groups", (string id) =>
             store.Templates.TryGetValue(id, out var t) ? Json(SelectableGroups(store, t.Groups)) : Results.NotFound());
@@ -153,8 +157,7 @@ public static class TemplateEndpoints
             if (!store.Templates.TryGetValue(s.TemplateId, out var template))
                 return Results.NotFound();
             template.Items = s.Items.ToDictionary(i => i.Key, i => i.Value.Copy());
-            foreach (var key in store.ExportCache.Keys.Where(k => k.StartsWith(s.TemplateId + "|", StringComparison.OrdinalIgnoreCase)).ToList())
-                store.ExportCache.Remove(key);
+            store.DropCachedExports(s.TemplateId);
             return Results.Ok();
         });
 
