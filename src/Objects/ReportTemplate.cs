@@ -155,7 +155,7 @@ namespace evrilix.ReportServer.ClientApi.Objects
 
     /// <summary>
     /// Server-side editing session for a template's repository. A timer renews its lifetime every
-    /// minute until the session is disposed. Once it is closed or disposed, every operation except
+    /// minute until the session is closed or disposed. Once it is closed or disposed, every operation except
     /// closing throws ObjectDisposedException.
     /// </summary>
     public class RepositorySession : IDisposable
@@ -254,6 +254,7 @@ namespace evrilix.ReportServer.ClientApi.Objects
                 return;
             }
             disposedValue = true;
+            _keepAliveTimer.Dispose();
             await _client.Repository.CloseRepositorySession(_repositorySessionId);
         }
 

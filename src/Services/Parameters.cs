@@ -25,7 +25,7 @@ namespace evrilix.ReportServer.ClientApi.Services
 				{ 
 					var value = (DateTime) param.Value;
 					// Dates are written in invariant "s" format, e.g. 2021-03-04T05:06:07; a null
-					// value makes the final ToString throw.
+					// value is sent as an empty value.
 					sb.Append(value.ToString("s", CultureInfo.InvariantCulture));
 				}
 				else if (param.Value is IEnumerable<string>)
@@ -36,7 +36,7 @@ namespace evrilix.ReportServer.ClientApi.Services
 				}
 				else
 				{
-					sb.Append(Uri.EscapeDataString(param.Value.ToString()));
+					sb.Append(Uri.EscapeDataString(param.Value?.ToString() ?? string.Empty));
 				}
 			}
 

@@ -147,17 +147,15 @@ namespace evrilix.ReportServer.ClientApi.Services
             }
         }
 
-        /// <summary>
-        /// Unlike the other calls, this response is not wrapped in a using block, so it is never
-        /// disposed here.
-        /// </summary>
         public async Task<IEnumerable<ReportDataParameter>> GetParametersOfTaskAsync(ReportTask reportTask)
         {
-            var response = await _client.CreateRequest(System.Net.Http.HttpMethod.Get, $"api/v1/tasks/{System.Uri.EscapeDataString(reportTask.Id)}/parameters")
+            using (var response = await _client.CreateRequest(System.Net.Http.HttpMethod.Get, $"api/v1/tasks/{System.Uri.EscapeDataString(reportTask.Id)}/parameters")
                 .RequireJsonResponse()
-                .SendAsync().ConfigureAwait(false);
-            await ApiErrorHelper.ThrowForHttpErrorAsync(response);
-            return await response.DeserializeTo<IEnumerable<ReportDataParameter>>();
+                .SendAsync().ConfigureAwait(false))
+            {
+                await ApiErrorHelper.ThrowForHttpErrorAsync(response);
+                return await response.DeserializeTo<IEnumerable<ReportDataParameter>>();
+            }
         }
 
         /// <summary>

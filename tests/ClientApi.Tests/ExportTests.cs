@@ -86,6 +86,7 @@ public class ExportTests(StubServerFixture server) : IClassFixture<StubServerFix
         var (client, template) = await TemplateWithParametersAsync("Plain text");
         var report = client.Exporter.PrepareExport(template.Id, await ProfileIdAsync(client, "Text"));
         report.ReportParameters["Since"] = "yesterday";
+        report.ReportParameters["Regions"] = null;
         string path = Path.Combine(server.OutputFolder, "single.txt");
 
         var result = await report.ExportAsync();
