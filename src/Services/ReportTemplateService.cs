@@ -239,7 +239,6 @@ namespace evrilix.ReportServer.ClientApi.Services
                 Id = model.Id;
                 Name = model.Name;
                 Description = model.Description;
-                Description = model.Description;
                 ExportLink = model.ExportLink;
                 HasParameters = model.HasParameters;
                 DefaultExportProfileId = model.DefaultExportProfileId;
