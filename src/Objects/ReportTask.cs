@@ -36,13 +36,13 @@ namespace evrilix.ReportServer.ClientApi.Objects
         /// Stays null until SetReportParameters is called, so "never set" and "set to an empty
         /// list" remain distinct.
         /// </summary>
-        internal List<ReportParameter> ReportParamtersOverride { get; set; } = null;
+        internal List<ReportParameter> ReportParametersOverride { get; set; } = null;
 
         public void SetReportParameters(IEnumerable<ReportParameter> parameterList)
         {
             // Copies the sequence, so later changes to the caller's collection are not seen; a
             // null argument throws ArgumentNullException.
-            ReportParamtersOverride = new List<ReportParameter>(parameterList);
+            ReportParametersOverride = new List<ReportParameter>(parameterList);
         }
 
         internal IReportServerClientInternal Client

@@ -5,7 +5,7 @@ using evrilix.ReportServer.ClientApi.Objects;
 namespace evrilix.ReportServer.ClientApi.Services
 {
     /// <summary>
-    /// The IExportProfilesService interface.
+    /// The IExportProfileService interface.
     /// </summary>
     public partial interface IExportProfileService
     {

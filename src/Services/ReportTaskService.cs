@@ -280,9 +280,9 @@ namespace evrilix.ReportServer.ClientApi.Services
                 // eligible for another POST.
                 trigger.IsCreatedOnServer = true;
 
-                var jsonTaskReturned = JObject.Parse(await response.Content.ReadAsStringAsync());
+                var jsonTriggerReturned = JObject.Parse(await response.Content.ReadAsStringAsync());
 
-                using (JsonReader reader = jsonTaskReturned.CreateReader())
+                using (JsonReader reader = jsonTriggerReturned.CreateReader())
                 {
                     var jsonSerializer = JsonSerializer.Create(_client.DefaultJsonSerializerSettings);
                     jsonSerializer.Populate(reader, trigger);
@@ -396,9 +396,9 @@ namespace evrilix.ReportServer.ClientApi.Services
 
                 action.IsCreatedOnServer = true;
 
-                var jsonTaskReturned = JObject.Parse(await response.Content.ReadAsStringAsync());
+                var jsonActionReturned = JObject.Parse(await response.Content.ReadAsStringAsync());
 
-                using (JsonReader reader = jsonTaskReturned.CreateReader())
+                using (JsonReader reader = jsonActionReturned.CreateReader())
                 {
                     var jsonSerializer = JsonSerializer.Create(_client.DefaultJsonSerializerSettings);
                     jsonSerializer.Populate(reader, action);
@@ -438,7 +438,7 @@ namespace evrilix.ReportServer.ClientApi.Services
                 DisableReportCache = model.DisableReportCache;
                 SkipPrintOnServerWhenReportIsEmpty = model.SkipPrintOnServerWhenReportIsEmpty;
 
-                ReportParameters = model.ReportParamtersOverride;
+                ReportParameters = model.ReportParametersOverride;
             }
         }
     }

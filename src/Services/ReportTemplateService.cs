@@ -166,8 +166,8 @@ namespace evrilix.ReportServer.ClientApi.Services
                 .SendAsync().ConfigureAwait(false);
             await ApiErrorHelper.ThrowForHttpErrorAsync(response);
 
-            ReportTemplateEntry templateIdWrapper = await response.DeserializeTo<ReportTemplateEntry>();
-            template.InitPropertiesWithDTO(templateIdWrapper);
+            ReportTemplateEntry templateEntryCreated = await response.DeserializeTo<ReportTemplateEntry>();
+            template.InitPropertiesWithDTO(templateEntryCreated);
             template.IsCreatedOnServer = true;
         }
 
