@@ -143,9 +143,9 @@ namespace evrilix.ReportServer.ClientApi.Objects
             // DateTime is sent in the same invariant "s" form the server's dates are parsed from,
             // independent of the current culture; other values use their own ToString, which for
             // numbers follows the current culture.
-            if (value is DateTime)
+            if (value is DateTime date)
             {
-                Value = ((DateTime)value).ToString("s", CultureInfo.InvariantCulture);
+                Value = date.ToString("s", CultureInfo.InvariantCulture);
             }
             else
             {

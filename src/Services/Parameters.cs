@@ -21,18 +21,17 @@ namespace evrilix.ReportServer.ClientApi.Services
 				// to a preceding query text. Each name gets a "$" prefix and is URL-escaped.
 				sb.AppendFormat("&${0}=", Uri.EscapeDataString(param.Key));
 
-				if (param.Value is DateTime)
+				if (param.Value is DateTime value)
 				{ 
-					var value = (DateTime) param.Value;
 					// Dates are written in invariant "s" format, e.g. 2021-03-04T05:06:07; a null
 					// value is sent as an empty value.
 					sb.Append(value.ToString("s", CultureInfo.InvariantCulture));
 				}
-				else if (param.Value is IEnumerable<string>)
+				else if (param.Value is IEnumerable<string> values)
 				{
 					// A string list becomes one escaped value joined by ';', e.g. ["a","b"] →
 					// a%3Bb.
-					sb.Append(Uri.EscapeDataString(string.Join(";", (IEnumerable<string>)param.Value)));
+					sb.Append(Uri.EscapeDataString(string.Join(";", values)));
 				}
 				else
 				{

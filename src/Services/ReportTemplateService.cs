@@ -127,7 +127,7 @@ namespace evrilix.ReportServer.ClientApi.Services
                 DefaultExportProfileId = Globals.NULL_GUID,
                 Id = Globals.NULL_GUID,
                 ProjectType = projectType,
-                ParentFolderId = "85AB7DEF-09F1-49D5-84E2-97188294425A"
+                ParentFolderId = TemplateFolder.RootFolderId
             };
         }
 
@@ -140,8 +140,7 @@ namespace evrilix.ReportServer.ClientApi.Services
         {
             ReportTemplateEntry templateDTO = new ReportTemplateEntry(template);
 
-            var methodPatch = new System.Net.Http.HttpMethod("PATCH");
-            var response = await _client.CreateRequest(methodPatch, REPORT_TEMPLATES_PATH + "/" + Uri.EscapeDataString(template.Id))
+            var response = await _client.CreateRequest(new HttpMethod("PATCH"), REPORT_TEMPLATES_PATH + "/" + Uri.EscapeDataString(template.Id))
                 .SetJsonContent(templateDTO)
                 .RequireJsonResponse()
                 .SendAsync().ConfigureAwait(false);
