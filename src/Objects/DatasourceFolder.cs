@@ -1,6 +1,5 @@
 using System.Linq;
 using static evrilix.ReportServer.ClientApi.Services.ManagementService;
-using system = System.Threading.Tasks;
 
 namespace evrilix.ReportServer.ClientApi.Objects
 {

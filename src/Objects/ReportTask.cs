@@ -2,7 +2,7 @@ using static evrilix.ReportServer.ClientApi.Services.ReportTaskService;
 using System;
 using System.Globalization;
 using System.Collections.Generic;
-using system = System.Threading.Tasks;
+using System.Threading.Tasks;
 
 namespace evrilix.ReportServer.ClientApi.Objects
 {
@@ -84,17 +84,17 @@ namespace evrilix.ReportServer.ClientApi.Objects
 
         #region async Wrapper methods
 
-        public async system.Task DeleteAsync()
+        public async Task DeleteAsync()
         {
             await _client.ReportTasks.DeleteTaskAsync(this.Id);
         }
 
-        public async system.Task CreateOrUpdateAsync()
+        public async Task CreateOrUpdateAsync()
         {
             await _client.ReportTasks.CreateOrUpdateTaskAsync(this);
         }
 
-        public async system.Task<IEnumerable<ReportTaskTrigger>> GetTriggersAsync()
+        public async Task<IEnumerable<ReportTaskTrigger>> GetTriggersAsync()
         {
             // Sub-resources are looked up by the server id, so an unsaved task is rejected here
             // before any request is sent.
@@ -105,7 +105,7 @@ namespace evrilix.ReportServer.ClientApi.Objects
             return await _client.ReportTasks.GetTriggersOfTaskAsync(this);
         }
 
-        public async system.Task<IEnumerable<ReportTaskAction>> GetActionsAsync()
+        public async Task<IEnumerable<ReportTaskAction>> GetActionsAsync()
         {
             if (IsCreatedOnServer == false)
             {
@@ -114,7 +114,7 @@ namespace evrilix.ReportServer.ClientApi.Objects
             return await _client.ReportTasks.GetActionsOfTaskAsync(this);
         }
 
-        public async system.Task<IEnumerable<ReportDataParameter>> GetParametersAsync()
+        public async Task<IEnumerable<ReportDataParameter>> GetParametersAsync()
         {
             if (IsCreatedOnServer == false)
             {

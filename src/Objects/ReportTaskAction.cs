@@ -1,6 +1,6 @@
 using Newtonsoft.Json;
 using System;
-using system = System.Threading.Tasks;
+using System.Threading.Tasks;
 
 namespace evrilix.ReportServer.ClientApi.Objects
 {
@@ -72,12 +72,12 @@ namespace evrilix.ReportServer.ClientApi.Objects
 
         #region Async wrappers
 
-        public async system.Task DeleteAsync()
+        public async Task DeleteAsync()
         {
             await _client.ReportTasks.DeleteActionOfTaskAsync(_parentTask.Id, this.Id);
         }
 
-        public async system.Task CreateOrUpdateAsync()
+        public async Task CreateOrUpdateAsync()
         {
             await _client.ReportTasks.CreateOrUpdateActionOfTaskAsync(_parentTask, this);
         }

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Threading;
-using system = System.Threading.Tasks;
+using System.Threading.Tasks;
 
 namespace evrilix.ReportServer.ClientApi.Objects
 {
@@ -76,7 +76,7 @@ namespace evrilix.ReportServer.ClientApi.Objects
 
         #region Async wrapper methods
 
-        public async system.Task CreateOrUpdateAsync()
+        public async Task CreateOrUpdateAsync()
         {
             // Create or update is chosen from the local flag only, so a template loaded through
             // InitPropertiesWithDTO is always updated.
@@ -90,7 +90,7 @@ namespace evrilix.ReportServer.ClientApi.Objects
             }
         }
 
-        public async system.Task<IEnumerable<SelectableItem<UserGroup>>> GetSelectedAndAvailableUserGroupsAsync()
+        public async Task<IEnumerable<SelectableItem<UserGroup>>> GetSelectedAndAvailableUserGroupsAsync()
         {
             if (IsCreatedOnServer == false)
             {
@@ -99,7 +99,7 @@ namespace evrilix.ReportServer.ClientApi.Objects
             return await _client.UserGroups.GetAssignedUserGroupsOfTemplateAsync(this.Id);
         }
 
-        public async system.Task SetSelectedUserGroupsAsync(IEnumerable<UserGroup> groups)
+        public async Task SetSelectedUserGroupsAsync(IEnumerable<UserGroup> groups)
         {
             if (IsCreatedOnServer == false)
             {
@@ -107,7 +107,7 @@ namespace evrilix.ReportServer.ClientApi.Objects
             }
             await _client.UserGroups.SetAssignedUserGroupsOfTemplateAsync(Id, groups);
         }
-        public async system.Task<IEnumerable<SelectableItem<DataSource>>> GetSelectedAndAvailableDataSourcesAsync()
+        public async Task<IEnumerable<SelectableItem<DataSource>>> GetSelectedAndAvailableDataSourcesAsync()
         {
             if (IsCreatedOnServer == false)
             {
@@ -116,7 +116,7 @@ namespace evrilix.ReportServer.ClientApi.Objects
             return await _client.ReportTemplates.GetDataSourcesAsync(this.Id);
         }
 
-        public async system.Task SetSelectedDataSourcesAsync(IEnumerable<DataSource> dataSources)
+        public async Task SetSelectedDataSourcesAsync(IEnumerable<DataSource> dataSources)
         {
             if (IsCreatedOnServer == false)
             {
@@ -125,7 +125,7 @@ namespace evrilix.ReportServer.ClientApi.Objects
             await _client.ReportTemplates.SetDataSourcesAsync(Id, dataSources);
         }
 
-        public async system.Task DeleteAsync()
+        public async Task DeleteAsync()
         {
             await _client.ReportTemplates.DeleteTemplateAsync(Id);
         }
@@ -133,7 +133,7 @@ namespace evrilix.ReportServer.ClientApi.Objects
         /// <summary>
         /// A repository session needs the template's server id, so unsaved templates are rejected.
         /// </summary>
-        public async system.Task<RepositorySession> OpenRepositorySessionAsync()
+        public async Task<RepositorySession> OpenRepositorySessionAsync()
         {
             if (IsCreatedOnServer == false)
             {
@@ -203,7 +203,7 @@ namespace evrilix.ReportServer.ClientApi.Objects
             return new TemplateRepositoryItem(this, itemId, type);
         }
 
-        public async system.Task<IEnumerable<TemplateRepositoryItem>> GetAllItemsAsync()
+        public async Task<IEnumerable<TemplateRepositoryItem>> GetAllItemsAsync()
         {
             if (disposedValue)
             {
@@ -213,7 +213,7 @@ namespace evrilix.ReportServer.ClientApi.Objects
             return await _client.Repository.GetAllItemsAsync(this);
         }
 
-        internal async system.Task CreateOrUpdateItemAsync(TemplateRepositoryItem item, byte[] content)
+        internal async Task CreateOrUpdateItemAsync(TemplateRepositoryItem item, byte[] content)
         {
             if (disposedValue)
             {
@@ -223,7 +223,7 @@ namespace evrilix.ReportServer.ClientApi.Objects
             await _client.Repository.CreateOrUpdateItemAsync(_repositorySessionId, item, content);
         }
 
-        internal async system.Task<Stream> GetContentStreamAsync(TemplateRepositoryItem item)
+        internal async Task<Stream> GetContentStreamAsync(TemplateRepositoryItem item)
         {
             if (disposedValue)
             {
@@ -233,7 +233,7 @@ namespace evrilix.ReportServer.ClientApi.Objects
             return await _client.Repository.GetItemContentStreamAsync(_repositorySessionId, item.ItemId);
         }
 
-        public async system.Task DeleteItemAsync(TemplateRepositoryItem item)
+        public async Task DeleteItemAsync(TemplateRepositoryItem item)
         {
             if (disposedValue)
             {
@@ -247,7 +247,7 @@ namespace evrilix.ReportServer.ClientApi.Objects
         /// Only the first call sends the close request. The session is marked disposed before the
         /// request, so later calls return at once even if that request fails.
         /// </summary>
-        public async system.Task CloseRepositorySession()
+        public async Task CloseRepositorySession()
         {
             if (disposedValue)
             {
@@ -258,7 +258,7 @@ namespace evrilix.ReportServer.ClientApi.Objects
             await _client.Repository.CloseRepositorySession(_repositorySessionId);
         }
 
-        public async system.Task CommitChangesAsync()
+        public async Task CommitChangesAsync()
         {
             if (disposedValue)
             {
@@ -268,7 +268,7 @@ namespace evrilix.ReportServer.ClientApi.Objects
             await _client.Repository.CommitChangesAsync(_repositorySessionId);
         }
 
-        private async system.Task RenewSessionLifetimeAsync()
+        private async Task RenewSessionLifetimeAsync()
         {
             if (disposedValue)
             {

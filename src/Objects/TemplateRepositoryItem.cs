@@ -2,7 +2,7 @@ using static evrilix.ReportServer.ClientApi.Services.RepositoryService;
 using System;
 using System.Globalization;
 using System.IO;
-using system = System.Threading.Tasks;
+using System.Threading.Tasks;
 
 namespace evrilix.ReportServer.ClientApi.Objects
 {
@@ -36,9 +36,9 @@ namespace evrilix.ReportServer.ClientApi.Objects
         /// <summary>
         /// Null content means only the properties are saved.
         /// </summary>
-        public async system.Task SavePropertiesAsync() { await _container.CreateOrUpdateItemAsync(this, null); }
-        public async system.Task SavePropertiesAndContentAsync(byte[] fileContent) { await _container.CreateOrUpdateItemAsync(this, fileContent); }
+        public async Task SavePropertiesAsync() { await _container.CreateOrUpdateItemAsync(this, null); }
+        public async Task SavePropertiesAndContentAsync(byte[] fileContent) { await _container.CreateOrUpdateItemAsync(this, fileContent); }
 
-        public async system.Task<Stream> GetContentStreamAsync() { return await _container.GetContentStreamAsync(this); }
+        public async Task<Stream> GetContentStreamAsync() { return await _container.GetContentStreamAsync(this); }
     }
 }
