@@ -34,7 +34,6 @@ namespace evrilix.ReportServer.ClientApi.Services
 	internal partial interface IDataSourceServiceInternal : IDataSourceService
 	{
 		Task<bool> DataSourceExistsAsync(string dataSourceId);
-		Task DeleteAsync(string dataSourceId, bool ignoreRemainingReferences);
 	}
 
 	internal class DataSourceService : IDataSourceServiceInternal

@@ -11,13 +11,6 @@ namespace evrilix.ReportServer.ClientApi.Services
     internal partial interface IRepositoryServiceInternal : IRepositoryService
     {
         /// <summary>
-        /// Opens the repository session asynchronous.
-        /// </summary>
-        /// <param name="reportTemplate">The report template.</param>
-        /// <returns>Task&lt;RepositorySession&gt;.</returns>
-        Task<RepositorySession> OpenRepositorySessionAsync(ReportTemplate reportTemplate);
-
-        /// <summary>
         /// Gets all items asynchronous.
         /// </summary>
         /// <param name="repositorySession">The repository session.</param>
