@@ -110,9 +110,7 @@ namespace evrilix.ReportServer.ClientApi.Services
 			// Nulls are skipped so absent JSON fields keep the property defaults, and the
 			// converter maps the source type values.
 			var settings = new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore, Converters = new[] { new ReportDataParameterSourceTypeConverter() } };
-			var result = JsonConvert.DeserializeObject<List<ReportDataParameter>>(json, settings);
-
-			return result;
+			return JsonConvert.DeserializeObject<List<ReportDataParameter>>(json, settings);
 		}
 
 		public async Task PrintOnServerAsync(PreparedReport preparedReport)
